@@ -1,0 +1,9 @@
+/// <summary>
+/// Shared defaults. Because they are const, they are copied into calling code at compile time.
+/// </summary>
+internal class DefaultValues
+{
+	public const int TimeoutMs = 900;
+	public const int DefaultPort = 86550;
+	public const string DefaultSuffix = "";
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Module = AppHost.MojBgxgqJGZJJUqyjcbLlhpVIb;
+
+public partial class NavigationPanel2 : UserControl
+{
+    public NavigationPanel2()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Runs when any mouse button is released over the panel, not only the left one.
+    /// </summary>
+    private void OnPanelMouseUp(object d, MouseButtonEventArgs e)
+    {
+        AppHost.Current.bzt(Module.fj<string>(1629222925));
+    }
+
+    private void OnButtonClick(object d, RoutedEventArgs e)
+    {
+        // The button sends its own fixed command, separate from the panel's.
+        AppHost.Current.bzt(Module.fl<string>(1986034836));
+    }
+}
