@@ -12,9 +12,7 @@ using System.Windows.Media.Animation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
 using Veltetec.Model;
-using Microsoft.Threading.Tasks;
 
 /// <summary>
 /// Interaction logic for GameCarousel.xaml

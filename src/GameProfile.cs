@@ -387,6 +387,20 @@ public class GameProfile
 		}
 	}
 	/// <summary>
+	/// Where the game's executable is, as the user chose it; kept per game like CustomProxyUrl.
+	/// </summary>
+	public string ExecutablePath
+	{
+		get
+		{
+			return  this.GetSetting("ExecutablePath");
+		}
+		set
+		{
+			 this.SetSetting("ExecutablePath", value);
+		}
+	}
+	/// <summary>
 	/// Id prefixes are checked in this order and the first match wins. Two different prefixes both
 	/// map to Ps.
 	/// </summary>

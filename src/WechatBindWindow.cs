@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using Newtonsoft.Json.Linq;
 using Veltetec.Model;
-using Microsoft.Runtime.CompilerServices;
 
 public class WechatBindWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
     
@@ -54,7 +53,7 @@ public class WechatBindWindow : System.Windows.Window, System.Windows.Markup.ICo
                 await Veltetec.Model.User.Instance.FetchTCodeVertification();
                 await Veltetec.Model.User.Instance.FetchL(false);
                 JObject commandResult = await Veltetec.Model.User.Instance.WechatBind(parameters);
-                if (ResponseHelper.dau(commandResult))
+                if (ResponseHelper.IsSuccess(commandResult))
                 {
                     MessageHelper.Show(Module.fl<string>(452816184u), Module.fi<string>(1220126307u), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk, this, Module.fl<string>(1565768738u), Module.fk<string>(991476645u));
                     this.Close();

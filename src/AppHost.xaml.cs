@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Newtonsoft.Json.Linq;
+using Veltetec.Model;
+
+/// <summary>
+/// The main window: pages by name (home: the banner ads and recent games; games: the games the
+/// user picked, each with its acceleration switch; library: every game), sign-in and password.
+/// </summary>
+public partial class AppHost : Window
+{
+    /// <summary>
+    /// The hidden-string methods under the name NavigationPanel2 reaches them by.
+    /// </summary>
+    public class MojBgxgqJGZJJUqyjcbLlhpVIb : Module
+    {
+    }
+
+    public static AppHost Current { get; private set; }
+
+    public AppHost()
+    {
+        Current = this;
+        InitializeComponent();
+        HomePage.Content = GameCarousel.Instance;
+        GamesPage.Content = RecentGamesControl.Instance;
+        GameProfile.Reloaded += () => LibraryList.ItemsSource = GameProfile.AllGames;
+        User.Instance.LoginStateChanged += OnLoginStateChanged;
+    }
+
+    /// <summary>
+    /// Loads the game list from the server.
+    /// </summary>
+    private async void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            var reply = await ServerClient.GetInstance().GetJsonAsync("/games", new JObject());
+            GameProfile.AllGames = reply["games"].ToObject<List<GameProfile>>();
+        }
+        catch (Exception ex)
+        {
+            MessageHelper.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error, this, "OK", "Отмена");
+        }
+    }
+
+    private void OnLoginStateChanged(bool loggedIn)
+    {
+        SignInButton.IsEnabled = !loggedIn;
+        if (loggedIn)
+            NotificationRunner.GetInstance().Start();
+    }
+
+    /// <summary>
+    /// Shows the page of that name; an unknown name changes nothing.
+    /// </summary>
+    public void bzt(string page)
+    {
+        var item = Pages.Items.OfType<TabItem>().FirstOrDefault(tab => (string)tab.Tag == page);
+        if (item != null)
+            Pages.SelectedItem = item;
+    }
+
+    /// <summary>
+    /// Asks the user to sign in; true when they now are.
+    /// </summary>
+    public bool bzv()
+    {
+        new SignInWindow { Owner = this }.ShowDialog();
+        return User.Instance.loggedIn;
+    }
+
+    private void OnSignInClick(object sender, RoutedEventArgs e)
+    {
+        bzv();
+    }
+
+    private void OnChangePasswordClick(object sender, RoutedEventArgs e)
+    {
+        if (User.Instance.loggedIn || bzv())
+            new ChangePasswordWindow().ShowDialog();
+    }
+
+    private void OnLibrarySelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (LibraryList.SelectedItem is GameProfile game)
+            RecentGamesControl.Instance.SelectRecentGame(game);
+    }
+}
