@@ -68,7 +68,7 @@ public partial class GameCarousel : UserControl
                 // Leading copy of the last ad, shown at offset 0 while wrapping backwards.
                 bannerAds.Add(new Tuple<string, string>(strArr.Last.Value<string>("image"), strArr.Last.Value<string>("url")));
                 foreach (var s in strArr) {
-                    if (s.Value<string>("image") == "http" && s.Value<string>("url") == "http")
+                    if (StringExtensions.StartsWithText(s.Value<string>("image"), "http") && StringExtensions.StartsWithText(s.Value<string>("url"), "http"))
                     {
                         bannerAds.Add(new Tuple<string, string>(s.Value<string>("image"), s.Value<string>("url")));
                     }

@@ -74,7 +74,7 @@ public partial class RecentGamesControl : UserControl
         }
 
         // Added after the games so it always stays last.
-        this.GamesPanel.Children.Add(new NavigationPanel());
+        this.GamesPanel.Children.Add(new NavigationPanel2());
     }
 
     private void OnProgressChanged(string gameId, double progress)
@@ -98,7 +98,7 @@ public partial class RecentGamesControl : UserControl
         if (!Veltetec.Model.User.Instance.loggedIn && !AppHost.Current.bzv())
             return;
 
-        if (GameState.CurrentGame != null)
+        if (GameState.CurrentGame != null && GameState.CurrentGame != game)
             GameState.CurrentGame.RouteSettings.apo();
 
         if (game.Enabled)
