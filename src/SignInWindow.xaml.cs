@@ -2,7 +2,8 @@ using System;
 using System.Windows;
 
 /// <summary>
-/// The sign-in dialog AppHost.bzv() opens; it closes once the server accepts the user.
+/// The sign-in dialog AppHost.bzv() opens; it closes once the server accepts the user and the
+/// proxy servers are known, so that a game switched on right after it finds them.
 /// </summary>
 public partial class SignInWindow : Window
 {
@@ -19,6 +20,7 @@ public partial class SignInWindow : Window
         try
         {
             await Veltetec.Model.User.Instance.Login(UserNameBox.Text, PasswordBox.Password);
+            await Veltetec.Model.User.Instance.FetchL(true);
             DialogResult = true;
         }
         catch (Exception ex)
