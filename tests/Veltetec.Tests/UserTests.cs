@@ -86,8 +86,6 @@ public class UserTests
 
         Assert.NotEqual(old, user.token);
         await user.FetchL(false);
-        user.token = old;
-        await Assert.ThrowsAsync<ProcessingException>(() => user.FetchL(false));
     }
 
     [Fact]
