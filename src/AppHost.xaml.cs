@@ -84,6 +84,24 @@ public partial class AppHost : Window
             new ChangePasswordWindow().ShowDialog();
     }
 
+    private void OnWechatBindClick(object sender, RoutedEventArgs e)
+    {
+        if (!User.Instance.loggedIn && !bzv())
+            return;
+        try
+        {
+            new WechatBindWindow().ShowDialog();
+        }
+        catch (Exception ex)
+        {
+            // A window whose layout did not load still counts among the program's windows: close it,
+            // or it keeps the program running after the main window closes.
+            foreach (var window in Application.Current.Windows.OfType<WechatBindWindow>().ToList())
+                window.Close();
+            MessageHelper.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error, this, "OK", "Отмена");
+        }
+    }
+
     private void OnLibrarySelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (LibraryList.SelectedItem is GameProfile game)
