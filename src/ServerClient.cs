@@ -248,12 +248,12 @@ public class ServerClient
     {
         if (parameters == null) parameters = new JObject();
         var items = new List<string>();
-        // Keys and values are joined as they are, without URL encoding. The client fields are
-        // always added, so the query string is never empty.
+        // Keys and values are URL-encoded, so spaces, '&', '=' and '#' reach the server as they
+        // are. The client fields are always added, so the query string is never empty.
         addJSONHearders(parameters);
         foreach (var item in parameters)
         {
-            items.Add(item.Key + "=" + (item.Value != null ? item.Value.ToString() : null));
+            items.Add(Uri.EscapeDataString(item.Key) + "=" + (item.Value != null ? Uri.EscapeDataString(item.Value.ToString()) : null));
         }
         var response = await GetJsonAsync(String.Format("{0}?{1}", getRequest, String.Join("&", items)), timeout);
         return response;

@@ -46,7 +46,7 @@ public class ServerClientTests
         using (var listener = new LoopbackListener(200, "{\"done\":true}", "Bearer fresh-token"))
         {
             var reply = await client.PostJsonAsync(listener.Url + "post", new JObject { ["game"] = "starfall" });
-            await client.GetJsonAsync(listener.Url + "get", new JObject { ["page"] = 2 });
+            await client.GetJsonAsync(listener.Url + "get", new JObject { ["page"] = 2, ["q"] = "a b&c=d#e" });
 
             Assert.True(reply.Value<bool>("done"));
             Assert.Equal("fresh-token", User.Instance.token);
@@ -58,6 +58,7 @@ public class ServerClientTests
             var get = listener.Requests[1].Item1;
             Assert.Equal("2", get.QueryString["page"]);
             Assert.Equal("windows", get.QueryString["platform"]);
+            Assert.Equal("a b&c=d#e", get.QueryString["q"]);
             Assert.Equal("Bearer fresh-token", get.Headers["Authorization"]);
         }
     }
