@@ -123,7 +123,8 @@ public class PingMonitor
             innerPing.PingCompleted += new PingCompletedEventHandler((object sender, PingCompletedEventArgs e) =>
             {
                 PingReply innerPingReply = e.Reply;
-                if (innerPingReply.Status == IPStatus.Success)
+                // A ping that ends without a reply, as on an error, counts as a timeout.
+                if (innerPingReply != null && innerPingReply.Status == IPStatus.Success)
                 {
                     innerStage.Latency = innerPingReply.RoundtripTime;
                     innerStage.PingText = innerPingReply.RoundtripTime.ToString();                        
@@ -133,6 +134,7 @@ public class PingMonitor
                     innerStage.Latency = 999;
                     innerStage.PingText = "Timeout";
                 }
+                innerPing.Dispose();
             });
             // Pings the address the backend returned for this host.
             pingTasks.Add(innerPing.SendTaskAsync(innerStage.Region));

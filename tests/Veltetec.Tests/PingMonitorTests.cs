@@ -48,12 +48,18 @@ public class PingMonitorTests
         await api.Connect();
         var local = new PingResult { Host = "localhost" };
         var unknown = new PingResult { Host = "nothing-here.invalid", Region = "before", PingText = "before" };
+        // Mono completes a ping of an IPv6 address without a reply.
+        var noReply = new PingResult { Host = "::1" };
 
-        await PingMonitor.PingAllAsync(new List<PingResult> { local, unknown }, "[\"localhost\",\"nothing-here.invalid\"]");
+        var pinging = PingMonitor.PingAllAsync(new List<PingResult> { local, unknown, noReply }, "[\"localhost\",\"nothing-here.invalid\",\"::1\"]");
+        Assert.Same(pinging, await Task.WhenAny(pinging, Task.Delay(10000)));
+        await pinging;
 
         Assert.Equal("127.0.0.1", local.Region);
         Assert.Equal(local.Latency.ToString(), local.PingText);
         Assert.Equal("before", unknown.Region);
         Assert.Equal("before", unknown.PingText);
+        Assert.Equal(999, noReply.Latency);
+        Assert.Equal("Timeout", noReply.PingText);
     }
 }
