@@ -202,7 +202,9 @@ public class ServiceHost
         };
         var str = JsonConvert.SerializeObject(config);
 
+        var previous = cfgHandle;
         cfgHandle = ConfigMmapCreate(name, CONFIG_MMAP_LEN, str, false);
+        ReleaseHandle(previous);
     }
 
     private static IntPtr ConfigMmapCreate(string name, uint size, string content, bool encrypt = false)
@@ -226,8 +228,17 @@ public class ServiceHost
             content = Encrypt(content);
         }
 
+        // The view takes the ANSI bytes, which a multi-byte character makes more than its
+        // chars, and the zero that ends them.
+        var length = Encoding.Default.GetByteCount(content);
+        if (length >= size)
+        {
+            NativeMemoryApi.UnmapViewOfFile(view);
+            NativeMemoryApi.CloseHandle(handle);
+            throw new Exception("The settings do not fit in the shared memory");
+        }
         var buffer = Marshal.StringToHGlobalAnsi(content);
-        NativeMemoryApi.CopyMemory(view, buffer, (uint)content.Length);
+        NativeMemoryApi.CopyMemory(view, buffer, (uint)length + 1);
         Marshal.FreeHGlobal(buffer);
         NativeMemoryApi.UnmapViewOfFile(view);
 
@@ -334,6 +345,7 @@ public class ServiceHost
         catch (Exception ex)
         {
             LastException = ex;
+            CurrentState = ServiceState.STOPPED;
             ErrorReporter.Client.Capture(new SentryEvent(ex));
             return ServiceResult.FAIL;
         }
