@@ -7,6 +7,8 @@ public class VirtualizationHelper {
 
     static int visibleItemCount;
     static int columnCount;
+    static Panel measuredPanel;
+    static Size measuredSize;
     public static int firstItemIndex;
     public static int endItemIndex;
 
@@ -30,7 +32,7 @@ public class VirtualizationHelper {
             double itemHeight = item.ActualHeight;
             // Two rows are added to those that fit whole. Example: a height of 300 and items 90
             // high with margins of 5 give 2.9 + 2, so 4 rows.
-            return (int)((scrollViewer.Height - scrollViewer.Padding.Top - scrollViewer.Padding.Bottom - item.Margin.Top - item.Margin.Bottom) / (itemHeight + item.Margin.Top + item.Margin.Bottom) + 2);
+            return (int)((scrollViewer.ActualHeight - scrollViewer.Padding.Top - scrollViewer.Padding.Bottom - item.Margin.Top - item.Margin.Bottom) / (itemHeight + item.Margin.Top + item.Margin.Bottom) + 2);
         }
         return 0;
     }
@@ -38,7 +40,7 @@ public class VirtualizationHelper {
     static int GetFirstVisibleRow(ScrollViewer scrollViewer, Panel panel) {
         if (panel.Children.Count != 0) {
             FrameworkElement item = (FrameworkElement)panel.Children[0];
-            double itemHeight = item.Height;
+            double itemHeight = item.ActualHeight;
             return (int)(scrollViewer.VerticalOffset / (itemHeight + item.Margin.Top + item.Margin.Bottom));
         }
         return 0;
@@ -52,9 +54,9 @@ public class VirtualizationHelper {
     }
 
     static void UpdateVisibleRange(ScrollViewer scrollViewer, Panel panel) {
-        // Once both counts are positive they are kept, so later calls only recompute the first
-        // row.
-        if (visibleItemCount > 0 && columnCount > 0) {
+        // Once both counts are positive they are kept while the panel and the viewer's size stay
+        // the same, so later calls only recompute the first row.
+        if (visibleItemCount > 0 && columnCount > 0 && panel == measuredPanel && scrollViewer.RenderSize == measuredSize) {
             firstItemIndex = GetFirstVisibleRow(scrollViewer, panel) * columnCount;
             // The end index is exclusive and is clamped to the child count, so the loop never
             // reads past the last child.
@@ -69,6 +71,8 @@ public class VirtualizationHelper {
 
         visibleItemCount = GetVisibleItemCount(scrollViewer, panel);
         columnCount = GetColumnCount(scrollViewer, panel);
+        measuredPanel = panel;
+        measuredSize = scrollViewer.RenderSize;
         firstItemIndex = GetFirstVisibleRow(scrollViewer, panel) * columnCount;
         if (firstItemIndex + visibleItemCount >= panel.Children.Count) {
             endItemIndex = panel.Children.Count;
