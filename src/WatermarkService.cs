@@ -42,28 +42,38 @@ public static class WatermarkService
         var control = (Control) d;
 
         // The adorner layer exists only once the control is in the visual tree, so the first check
-        // waits for Loaded.
+        // waits for Loaded. Each handler is removed before it is added, so a watermark that
+        // changes again keeps one of each.
+        control.Loaded -= ShowWatermarkIfAppropriate;
         control.Loaded += ShowWatermarkIfAppropriate;
 
         if (d is ComboBox)
         {
             // Gaining focus shows or hides the hint by content; losing focus only adds it when
             // empty.
+            control.GotKeyboardFocus -= ShowWatermark;
             control.GotKeyboardFocus += ShowWatermark;
+            control.LostKeyboardFocus -= ShowWatermarkIfAppropriate;
             control.LostKeyboardFocus += ShowWatermarkIfAppropriate;
         }
         else if (d is TextBox)
         {
+            control.GotKeyboardFocus -= ShowWatermark;
             control.GotKeyboardFocus += ShowWatermark;
+            control.LostKeyboardFocus -= ShowWatermarkIfAppropriate;
             control.LostKeyboardFocus += ShowWatermarkIfAppropriate;
 
+            ((TextBox) control).TextChanged -= ShowWatermark;
             ((TextBox) control).TextChanged += ShowWatermark;
         }
         else if (d is PasswordBox)
         {
+            control.GotKeyboardFocus -= ShowWatermark;
             control.GotKeyboardFocus += ShowWatermark;
+            control.LostKeyboardFocus -= ShowWatermarkIfAppropriate;
             control.LostKeyboardFocus += ShowWatermarkIfAppropriate;
 
+            ((PasswordBox) control).PasswordChanged -= ShowWatermark;
             ((PasswordBox) control).PasswordChanged += ShowWatermark;
         }
         else if (d is ItemsControl && !(d is ComboBox))
@@ -71,13 +81,15 @@ public static class WatermarkService
             var itemsControl_control = (ItemsControl) d;
 
             // for Items property  
+            itemsControl_control.ItemContainerGenerator.ItemsChanged -= ItemsChanged;
             itemsControl_control.ItemContainerGenerator.ItemsChanged += ItemsChanged;
-            itemsControls.Add(itemsControl_control.ItemContainerGenerator, itemsControl_control);
+            itemsControls[itemsControl_control.ItemContainerGenerator] = itemsControl_control;
 
             // for ItemsSource property  
             var prop = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, itemsControl_control.GetType());
             // ItemsControl raises no event for ItemsSource, so a value-changed hook on the
             // property descriptor watches it.
+            prop.RemoveValueChanged(itemsControl_control, ItemsSourceChanged);
             prop.AddValueChanged(itemsControl_control, ItemsSourceChanged);
         }
     }
@@ -162,6 +174,8 @@ public static class WatermarkService
 
     private static void AddWatermark(Control control)
     {
+        // A hint already shown is taken away first, so repeated focus changes leave one.
+        HideWatermark(control);
         var layer = AdornerLayer.GetAdornerLayer(control);
         if (layer != null) layer.Add(new TextBlockAdorner(control, GetWatermark(control)));
     }
@@ -176,7 +190,7 @@ public static class WatermarkService
         if (control is ComboBox)
             return "" == (control as ComboBox).Text;
         if (control is PasswordBox) return "" == (control as PasswordBox).Password;
-        if (control is TextBoxBase) return "" == (control as TextBox).Text;
+        if (control is TextBox) return "" == (control as TextBox).Text;
         if (control is ItemsControl) return 0 == (control as ItemsControl).Items.Count;
         return false;
     }
