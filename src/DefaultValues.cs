@@ -4,6 +4,6 @@
 internal class DefaultValues
 {
 	public const int TimeoutMs = 900;
-	public const int DefaultPort = 86550;
+	public const int TokenRefreshSeconds = 86550;
 	public const string DefaultSuffix = "";
 }

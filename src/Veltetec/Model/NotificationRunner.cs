@@ -54,7 +54,7 @@ namespace Veltetec.Model
                         }
                     };
                     // 86550 s is one day (86400 s) plus 150 s.
-                    _timerTokenRefresh.Interval = TimeSpan.FromSeconds(86550);
+                    _timerTokenRefresh.Interval = TimeSpan.FromSeconds(DefaultValues.TokenRefreshSeconds);
                 }
                 return _timerTokenRefresh;
             }
