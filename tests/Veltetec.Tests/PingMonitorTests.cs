@@ -52,6 +52,7 @@ public class PingMonitorTests
         var noReply = new PingResult { Host = "::1" };
 
         var pinging = PingMonitor.PingAllAsync(new List<PingResult> { local, unknown, noReply }, "[\"localhost\",\"nothing-here.invalid\",\"::1\"]");
+        // A handler that throws leaves its ping's task, and so this one, pending.
         Assert.Same(pinging, await Task.WhenAny(pinging, Task.Delay(10000)));
         await pinging;
 
