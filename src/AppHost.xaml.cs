@@ -57,7 +57,7 @@ public partial class AppHost : Window
     /// <summary>
     /// Shows the page of that name; an unknown name changes nothing.
     /// </summary>
-    public void bzt(string page)
+    public void ShowPage(string page)
     {
         var item = Pages.Items.OfType<TabItem>().FirstOrDefault(tab => (string)tab.Tag == page);
         if (item != null)
@@ -67,7 +67,7 @@ public partial class AppHost : Window
     /// <summary>
     /// Asks the user to sign in; true when they now are.
     /// </summary>
-    public bool bzv()
+    public bool AskSignIn()
     {
         new SignInWindow { Owner = this }.ShowDialog();
         return User.Instance.loggedIn;
@@ -75,18 +75,18 @@ public partial class AppHost : Window
 
     private void OnSignInClick(object sender, RoutedEventArgs e)
     {
-        bzv();
+        AskSignIn();
     }
 
     private void OnChangePasswordClick(object sender, RoutedEventArgs e)
     {
-        if (User.Instance.loggedIn || bzv())
+        if (User.Instance.loggedIn || AskSignIn())
             new ChangePasswordWindow().ShowDialog();
     }
 
     private void OnWechatBindClick(object sender, RoutedEventArgs e)
     {
-        if (!User.Instance.loggedIn && !bzv())
+        if (!User.Instance.loggedIn && !AskSignIn())
             return;
         try
         {

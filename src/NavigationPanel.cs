@@ -18,11 +18,11 @@ public class NavigationPanel : System.Windows.Controls.UserControl, System.Windo
     }
 
     private void OnPanelMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
-        AppHost.Current.bzt(Module.fk<string>(2207704340u));
+        AppHost.Current.ShowPage(Module.fk<string>(2207704340u));
     }
 
     private void OnButtonClick(object sender, System.Windows.RoutedEventArgs e) {
-        AppHost.Current.bzt(Module.fk<string>(2207704340u));
+        AppHost.Current.ShowPage(Module.fk<string>(2207704340u));
     }
 
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]

@@ -15,12 +15,12 @@ public partial class NavigationPanel2 : UserControl
     /// </summary>
     private void OnPanelMouseUp(object d, MouseButtonEventArgs e)
     {
-        AppHost.Current.bzt(Module.fj<string>(1629222925));
+        AppHost.Current.ShowPage(Module.fj<string>(1629222925));
     }
 
     private void OnButtonClick(object d, RoutedEventArgs e)
     {
         // The button sends its own fixed command, separate from the panel's.
-        AppHost.Current.bzt(Module.fl<string>(1986034836));
+        AppHost.Current.ShowPage(Module.fl<string>(1986034836));
     }
 }

@@ -95,7 +95,7 @@ public partial class RecentGamesControl : UserControl
 
     private void OnGameToggled(GameProfile game)
     {
-        if (!Veltetec.Model.User.Instance.loggedIn && !AppHost.Current.bzv())
+        if (!Veltetec.Model.User.Instance.loggedIn && !AppHost.Current.AskSignIn())
             return;
 
         if (GameState.CurrentGame != null && GameState.CurrentGame != game)
@@ -148,7 +148,7 @@ public partial class RecentGamesControl : UserControl
 
         GameCarousel.Instance.RefreshGameCards();
 
-        AppHost.Current.bzt(Module.fi<string>(3540638234u));
+        AppHost.Current.ShowPage(Module.fi<string>(3540638234u));
     }
 
     public void ScrollToTopAfterSelect(GameProfile game)

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 
 /// <summary>
-/// The sign-in dialog AppHost.bzv() opens; it closes once the server accepts the user and the
+/// The sign-in dialog AppHost.AskSignIn() opens; it closes once the server accepts the user and the
 /// proxy servers are known, so that a game switched on right after it finds them.
 /// </summary>
 public partial class SignInWindow : Window

@@ -77,7 +77,7 @@ public class WechatBindWindow : System.Windows.Window, System.Windows.Markup.ICo
     private void nextNode_Click_1(object sender, RoutedEventArgs e)
     {
         this.Close();
-        AppHost.Current.bzt(Module.fj<string>(657215299u));
+        AppHost.Current.ShowPage(Module.fj<string>(657215299u));
     }
     
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
