@@ -12,13 +12,6 @@ using Veltetec.Model;
 /// </summary>
 public partial class AppHost : Window
 {
-    /// <summary>
-    /// The hidden-string methods under the name NavigationPanel2 reaches them by.
-    /// </summary>
-    public class MojBgxgqJGZJJUqyjcbLlhpVIb : Module
-    {
-    }
-
     public static AppHost Current { get; private set; }
 
     public AppHost()
