@@ -4,8 +4,8 @@ using System.Windows.Controls;
 
 /// <summary>
 /// One game's entry in the recent games list: its picture, name and state, and the switch that
-/// turns acceleration on and off. RecentGamesControl handles the switch (dow) and the busy and
-/// idle states (dox, doy) for all entries.
+/// turns acceleration on and off. RecentGamesControl handles the switch (Toggled) and the busy and
+/// idle states (Busy, Idle) for all entries.
 /// </summary>
 public partial class GameContext : UserControl
 {
@@ -20,38 +20,38 @@ public partial class GameContext : UserControl
     public GameProfile Game { get; private set; }
 
     /// <summary>The user switched this game on or off.</summary>
-    public event Action<GameProfile> dow;
+    public event Action<GameProfile> Toggled;
 
     /// <summary>Acceleration for this game is starting.</summary>
-    public event Action<GameProfile> dox;
+    public event Action<GameProfile> Busy;
 
     /// <summary>Starting has finished, well or not.</summary>
-    public event Action doy;
+    public event Action Idle;
 
     /// <summary>Progress of the start, by game id, in percent.</summary>
-    public event Action<string, double> doz;
+    public event Action<string, double> ProgressChanged;
 
     private void OnToggleClick(object sender, RoutedEventArgs e)
     {
-        dow?.Invoke(Game);
+        Toggled?.Invoke(Game);
     }
 
     /// <summary>
     /// Shows the game's name and whether it is accelerated.
     /// </summary>
-    public void ape()
+    public void ShowState()
     {
         NameText.Text = Game.Name;
         StateText.Text = Game.Enabled ? "Ускорение включено" : "Ускорение выключено";
         ToggleButton.Content = Game.Enabled ? "Остановить" : "Ускорить";
-        aou.Value = Game.Enabled ? 100 : 0;
-        aot.Text = "";
+        ProgressBar.Value = Game.Enabled ? 100 : 0;
+        ProgressText.Text = "";
     }
 
     /// <summary>
     /// Loads the game's picture once; a picture that fails to load is not tried again.
     /// </summary>
-    public void apf()
+    public void LoadPicture()
     {
         if (pictureLoaded)
             return;
@@ -69,14 +69,14 @@ public partial class GameContext : UserControl
     /// Starts acceleration for this game and, once it runs, launches the game, asking for its
     /// executable when none is known yet.
     /// </summary>
-    public async void apn()
+    public async void StartAcceleration()
     {
-        dox?.Invoke(Game);
+        Busy?.Invoke(Game);
         try
         {
-            aot.Text = "0%";
-            aou.Value = 0;
-            doz?.Invoke(Game.Id, 0);
+            ProgressText.Text = "0%";
+            ProgressBar.Value = 0;
+            ProgressChanged?.Invoke(Game.Id, 0);
             var result = await ServiceHost.StartAsync(Game);
             if (result == ServiceHost.ServiceResult.SUCCESS)
             {
@@ -98,20 +98,20 @@ public partial class GameContext : UserControl
         }
         finally
         {
-            ape();
-            doy?.Invoke();
+            ShowState();
+            Idle?.Invoke();
         }
     }
 
     /// <summary>
     /// Stops acceleration for this game.
     /// </summary>
-    public void apo()
+    public void StopAcceleration()
     {
         ServiceHost.Stop();
         Game.Enabled = false;
         GameState.CurrentGame = null;
-        ape();
+        ShowState();
     }
 
     private void ShowError(string message)

@@ -59,18 +59,18 @@ public partial class RecentGamesControl : UserControl
             GameContext gameView = gameItem.RouteSettings;
             // Detaching before attaching keeps one handler per event when the same view is added
             // again on each reload.
-            gameView.dow -= OnGameToggled;
-            gameView.dox -= OnGameBusy;
-            gameView.doy -= OnGameIdle;
-            gameView.doz -= OnProgressChanged;
+            gameView.Toggled -= OnGameToggled;
+            gameView.Busy -= OnGameBusy;
+            gameView.Idle -= OnGameIdle;
+            gameView.ProgressChanged -= OnProgressChanged;
             gameView.Margin = new Thickness(0, 0, 0, 16);
             this.GamesPanel.Children.Add(gameView);
-            gameView.dow += OnGameToggled;
-            gameView.dox += OnGameBusy;
-            gameView.doy += OnGameIdle;
-            gameView.doz += OnProgressChanged;
-            gameView.ape();
-            gameView.apf();
+            gameView.Toggled += OnGameToggled;
+            gameView.Busy += OnGameBusy;
+            gameView.Idle += OnGameIdle;
+            gameView.ProgressChanged += OnProgressChanged;
+            gameView.ShowState();
+            gameView.LoadPicture();
         }
 
         // Added after the games so it always stays last.
@@ -83,8 +83,8 @@ public partial class RecentGamesControl : UserControl
         // ignored.
         if (progress < 100.0 && GameState.CurrentGame != null)
         {
-            GameState.CurrentGame.RouteSettings.aot.Text = progress.ToString() + Module.fj<string>(2260122825u);
-            GameState.CurrentGame.RouteSettings.aou.Value = progress;
+            GameState.CurrentGame.RouteSettings.ProgressText.Text = progress.ToString() + Module.fj<string>(2260122825u);
+            GameState.CurrentGame.RouteSettings.ProgressBar.Value = progress;
         }
     }
 
@@ -99,15 +99,15 @@ public partial class RecentGamesControl : UserControl
             return;
 
         if (GameState.CurrentGame != null && GameState.CurrentGame != game)
-            GameState.CurrentGame.RouteSettings.apo();
+            GameState.CurrentGame.RouteSettings.StopAcceleration();
 
         if (game.Enabled)
         {
-            game.RouteSettings.apo();
+            game.RouteSettings.StopAcceleration();
         }
         else
         {
-            game.RouteSettings.apn();
+            game.RouteSettings.StartAcceleration();
         }
     }
 
