@@ -34,7 +34,7 @@ public class GameProfile
 	private int? lld;
 	private string serverAdapter;
 	private string[] candidateServers;
-	private GameContext routeSettings;
+	private GameContext view;
 	private bool enabled;
 	private static Action reloaded;
 	private static List<GameProfile> allGames;
@@ -304,15 +304,15 @@ public class GameProfile
 	/// Created on first read and reused afterwards, so all callers of this profile share one
 	/// GameContext.
 	/// </summary>
-	public GameContext RouteSettings
+	public GameContext View
 	{
 		get
 		{
-			if (this.routeSettings == null)
+			if (this.view == null)
 			{
-				this.routeSettings = new GameContext(this);
+				this.view = new GameContext(this);
 			}
-			return  this.routeSettings;
+			return  this.view;
 		}
 	}
 	public bool Enabled

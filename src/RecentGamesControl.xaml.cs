@@ -56,7 +56,7 @@ public partial class RecentGamesControl : UserControl
             if (gameItem == null)
                 continue;
 
-            GameContext gameView = gameItem.RouteSettings;
+            GameContext gameView = gameItem.View;
             // Detaching before attaching keeps one handler per event when the same view is added
             // again on each reload.
             gameView.Toggled -= OnGameToggled;
@@ -83,8 +83,8 @@ public partial class RecentGamesControl : UserControl
         // ignored.
         if (progress < 100.0 && GameState.CurrentGame != null)
         {
-            GameState.CurrentGame.RouteSettings.ProgressText.Text = progress.ToString() + Module.fj<string>(2260122825u);
-            GameState.CurrentGame.RouteSettings.ProgressBar.Value = progress;
+            GameState.CurrentGame.View.ProgressText.Text = progress.ToString() + Module.fj<string>(2260122825u);
+            GameState.CurrentGame.View.ProgressBar.Value = progress;
         }
     }
 
@@ -99,15 +99,15 @@ public partial class RecentGamesControl : UserControl
             return;
 
         if (GameState.CurrentGame != null && GameState.CurrentGame != game)
-            GameState.CurrentGame.RouteSettings.StopAcceleration();
+            GameState.CurrentGame.View.StopAcceleration();
 
         if (game.Enabled)
         {
-            game.RouteSettings.StopAcceleration();
+            game.View.StopAcceleration();
         }
         else
         {
-            game.RouteSettings.StartAcceleration();
+            game.View.StartAcceleration();
         }
     }
 
