@@ -16,7 +16,7 @@ public static class BuildInfo
     /// <summary>
     /// A picture loaded from the given address.
     /// </summary>
-    public static ImageSource cyl(string url)
+    public static ImageSource LoadImage(string url)
     {
         return new BitmapImage(new Uri(url, UriKind.Absolute));
     }

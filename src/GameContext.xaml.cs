@@ -58,7 +58,7 @@ public partial class GameContext : UserControl
         pictureLoaded = true;
         try
         {
-            Thumbnail.Source = BuildInfo.cyl(Game.ImageUrl);
+            Thumbnail.Source = BuildInfo.LoadImage(Game.ImageUrl);
         }
         catch
         {

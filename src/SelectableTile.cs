@@ -47,7 +47,7 @@ public partial class SelectableTile : UserControl
 		_thumbnailLoaded = true;
 		try
 		{
-			Thumbnail.Source = BuildInfo.cyl(Data.ImageUrl);
+			Thumbnail.Source = BuildInfo.LoadImage(Data.ImageUrl);
 		}
 		catch
 		{
