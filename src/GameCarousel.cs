@@ -166,10 +166,10 @@ public partial class GameCarousel : UserControl
     {
         t.Stop();
         int newPos = switchButtons.IndexOf((RadioButton)sender);
-        ci.SetTimeDuration(CardScroller, new TimeSpan(0, 0, 0, 0, 300));
+        ScrollAnimation.SetTimeDuration(CardScroller, new TimeSpan(0, 0, 0, 0, 300));
         // Dot n sits at 646 * (n + 1) because offset 0 holds the leading copy; dot 2 scrolls to
         // 1938.
-        ci.chb(CardScroller, 646 * (carouselIndex + 1), 646 * (newPos + 1), false);
+        ScrollAnimation.AnimateHorizontalOffset(CardScroller, 646 * (carouselIndex + 1), 646 * (newPos + 1), false);
         carouselIndex = newPos;
         t.Start();
     }
@@ -277,7 +277,7 @@ public partial class GameCarousel : UserControl
         Storyboard storyboard = new Storyboard();
         storyboard.Children.Add(intro);
         Storyboard.SetTarget(intro, CardScroller);
-        Storyboard.SetTargetProperty(intro, new PropertyPath(ci.cgu));
+        Storyboard.SetTargetProperty(intro, new PropertyPath(ScrollAnimation.HorizontalOffsetProperty));
         storyboard.Completed += (d, e) => {
             NextButton.IsEnabled = true;
             PreviousButton.IsEnabled = true;
@@ -316,7 +316,7 @@ public partial class GameCarousel : UserControl
         Storyboard storyboard1 = new Storyboard();
         storyboard1.Children.Add(animation);
         Storyboard.SetTarget(animation, CardScroller);
-        Storyboard.SetTargetProperty(animation, new PropertyPath(ci.cgu));
+        Storyboard.SetTargetProperty(animation, new PropertyPath(ScrollAnimation.HorizontalOffsetProperty));
         storyboard1.Completed += (d, e) => {
             NextButton.IsEnabled = true;
             PreviousButton.IsEnabled = true;

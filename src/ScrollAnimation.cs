@@ -5,15 +5,16 @@ using System.Windows.Media.Animation;
 
 /// <summary>
 /// Horizontal scroll animation for GameCarousel: a ScrollViewer cannot animate its offset
-/// directly, so the attached property cgu is animated and scrolls the viewer as it changes.
+/// directly, so the attached property HorizontalOffset is animated and scrolls the viewer as it
+/// changes.
 /// </summary>
-public static class ci
+public static class ScrollAnimation
 {
-    public static readonly DependencyProperty cgu = DependencyProperty.RegisterAttached(
-        "cgu", typeof(double), typeof(ci), new PropertyMetadata(0.0, OnOffsetChanged));
+    public static readonly DependencyProperty HorizontalOffsetProperty = DependencyProperty.RegisterAttached(
+        "HorizontalOffset", typeof(double), typeof(ScrollAnimation), new PropertyMetadata(0.0, OnOffsetChanged));
 
     private static readonly DependencyProperty TimeDurationProperty = DependencyProperty.RegisterAttached(
-        "TimeDuration", typeof(TimeSpan), typeof(ci), new PropertyMetadata(TimeSpan.Zero));
+        "TimeDuration", typeof(TimeSpan), typeof(ScrollAnimation), new PropertyMetadata(TimeSpan.Zero));
 
     private static void OnOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
@@ -29,12 +30,12 @@ public static class ci
     /// <summary>
     /// Scrolls the viewer from one horizontal offset to another over its TimeDuration.
     /// </summary>
-    public static void chb(ScrollViewer viewer, double from, double to, bool autoReverse)
+    public static void AnimateHorizontalOffset(ScrollViewer viewer, double from, double to, bool autoReverse)
     {
         var animation = new DoubleAnimation(from, to, new Duration((TimeSpan)viewer.GetValue(TimeDurationProperty)))
         {
             AutoReverse = autoReverse
         };
-        viewer.BeginAnimation(cgu, animation);
+        viewer.BeginAnimation(HorizontalOffsetProperty, animation);
     }
 }
