@@ -178,7 +178,7 @@ public partial class GameCarousel : UserControl
     {
         GamePanel.Children.Clear();
         watchers.Clear();
-        var recent = SettingsStore.dec().ded().recentGames;
+        var recent = SettingsStore.GetInstance().GetConfiguration().recentGames;
         // At most five recent ids are shown. Ids with no matching game are skipped and do not free
         // a slot.
         for (int i = 0; i < recent.Count && i < 5; i++) {

@@ -333,7 +333,7 @@ public class GameProfile
 	/// </summary>
 	private Dictionary<string, string> GetGameConfig()
 	{
-		Veltetec.Model.Configuration veltetecConfig = SettingsStore.dec().ded();
+		Veltetec.Model.Configuration veltetecConfig = SettingsStore.GetInstance().GetConfiguration();
 		Dictionary<string, Dictionary<string, string>> gameConfigMap = veltetecConfig.gameConfigMap;
 		if (!gameConfigMap.ContainsKey(this.Id))
 		{
@@ -359,7 +359,7 @@ public class GameProfile
 	{
 		Dictionary<string, string> dictionary = this.GetGameConfig();
 		dictionary[key] = value;
-		Veltetec.Model.Configuration.Save(SettingsStore.dec().ded());
+		Veltetec.Model.Configuration.Save(SettingsStore.GetInstance().GetConfiguration());
 	}
 	/// <summary>
 	/// Per-game override kept in the saved settings, not in the JSON profile. Null when unset.

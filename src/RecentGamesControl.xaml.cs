@@ -50,7 +50,7 @@ public partial class RecentGamesControl : UserControl
         // parent.
         this.GamesPanel.Children.Clear();
 
-        foreach (var game in SettingsStore.dec().ded().recentGames)
+        foreach (var game in SettingsStore.GetInstance().GetConfiguration().recentGames)
         {
             var gameItem = GameProfile.AllGames.Find(profile => profile.Id == game);
             if (gameItem == null)
@@ -134,7 +134,7 @@ public partial class RecentGamesControl : UserControl
 
     public void SelectRecentGame(GameProfile game)
     {
-        var config = SettingsStore.dec().ded();
+        var config = SettingsStore.GetInstance().GetConfiguration();
 
         var list = config.recentGames;
         // Removing and then inserting moves an existing id to the front without duplicating it. An
@@ -153,7 +153,7 @@ public partial class RecentGamesControl : UserControl
 
     public void ScrollToTopAfterSelect(GameProfile game)
     {
-        var config = SettingsStore.dec().ded();
+        var config = SettingsStore.GetInstance().GetConfiguration();
 
         var list = config.recentGames;
         list.Remove(game.Id);
@@ -167,7 +167,7 @@ public partial class RecentGamesControl : UserControl
 
     public void RemoveRecentGame(GameProfile game)
     {
-        var config = SettingsStore.dec().ded();
+        var config = SettingsStore.GetInstance().GetConfiguration();
         var list = config.recentGames;
 
         if (list.Contains(game.Id))

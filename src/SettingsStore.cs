@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 
 /// <summary>
-/// The program's stored state. One instance, reached as dec() or GetInstance().
+/// The program's stored state. One instance, reached by GetInstance().
 /// </summary>
 public class SettingsStore
 {
@@ -17,16 +17,11 @@ public class SettingsStore
         return instance;
     }
 
-    public static SettingsStore dec()
-    {
-        return GetInstance();
-    }
-
     /// <summary>
     /// The configuration, loaded from its file on first use and shared afterwards, so changes made
     /// through it are what Configuration.Save writes.
     /// </summary>
-    public Veltetec.Model.Configuration ded()
+    public Veltetec.Model.Configuration GetConfiguration()
     {
         if (configuration == null)
             configuration = Veltetec.Model.Configuration.Load();

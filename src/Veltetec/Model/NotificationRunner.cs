@@ -60,7 +60,7 @@ namespace Veltetec.Model
             }
         }
 
-        SettingsStore controller = SettingsStore.dec();
+        SettingsStore controller = SettingsStore.GetInstance();
 
         /// <summary>
         /// Timers start only after the initial refresh and fetch finish; if either throws, neither
