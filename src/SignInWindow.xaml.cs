@@ -20,7 +20,7 @@ public partial class SignInWindow : Window
         try
         {
             await Veltetec.Model.User.Instance.Login(UserNameBox.Text, PasswordBox.Password);
-            await Veltetec.Model.User.Instance.FetchL(true);
+            await Veltetec.Model.User.Instance.FetchLatest(true);
             DialogResult = true;
         }
         catch (Exception ex)

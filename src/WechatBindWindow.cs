@@ -50,8 +50,8 @@ public class WechatBindWindow : System.Windows.Window, System.Windows.Markup.ICo
             BindButton.IsEnabled = false;
             try
             {
-                await Veltetec.Model.User.Instance.FetchTCodeVertification();
-                await Veltetec.Model.User.Instance.FetchL(false);
+                await Veltetec.Model.User.Instance.FetchTCodeVerification();
+                await Veltetec.Model.User.Instance.FetchLatest(false);
                 JObject commandResult = await Veltetec.Model.User.Instance.WechatBind(parameters);
                 if (ResponseHelper.IsSuccess(commandResult))
                 {

@@ -42,7 +42,7 @@ public class UserTests
     public async Task LatestFillsTheNotificationAndTheServers()
     {
         await user.Login("alice", "alice-pass");
-        await user.FetchL(true);
+        await user.FetchLatest(true);
 
         Assert.Equal("Maintenance", (string)user.LatestNotification["title"]);
         Assert.Equal("Hong Kong", Server.areaInfo["HK"]);
@@ -54,12 +54,12 @@ public class UserTests
         // A later fetch updates a known area in place; the proxy keeps its own expiration.
         proxy.server = "stale";
         proxy.expiration = 5;
-        await user.FetchL(false);
+        await user.FetchLatest(false);
         Assert.Same(proxy, Server.cache["IDC"].proxy);
         Assert.Equal("proxy-idc.service.example:1080", proxy.server);
         Assert.Equal(5, proxy.expiration);
 
-        await user.FetchL(true);
+        await user.FetchLatest(true);
         Assert.NotSame(proxy, Server.cache["IDC"].proxy);
     }
 
@@ -85,7 +85,7 @@ public class UserTests
         await user.RefreshToken();
 
         Assert.NotEqual(old, user.token);
-        await user.FetchL(false);
+        await user.FetchLatest(false);
     }
 
     [Fact]
@@ -102,7 +102,7 @@ public class UserTests
     public async Task WechatBindingChecksTheCode()
     {
         await user.Login("carol", "carol-pass");
-        await user.FetchTCodeVertification();
+        await user.FetchTCodeVerification();
         Assert.True(TCode.isAllowed);
         Assert.Equal("false", TCode.isBinded);
 
@@ -111,7 +111,7 @@ public class UserTests
         Assert.Equal("The code is wrong", (string)wrong["message"]);
 
         Assert.True(ResponseHelper.IsSuccess(await user.WechatBind(new JObject { ["code"] = "WX-5062" })));
-        await user.FetchTCodeVertification();
+        await user.FetchTCodeVerification();
         Assert.False(TCode.isAllowed);
         Assert.Equal("true", TCode.isBinded);
     }

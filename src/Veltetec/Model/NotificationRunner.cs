@@ -28,7 +28,7 @@ namespace Veltetec.Model
                         // Checked on every tick, so signing out leaves the timer running but idle.
                         if (User.Instance.loggedIn)
                         {
-                            await User.Instance.FetchL(false);
+                            await User.Instance.FetchLatest(false);
                         }
                     };
                     // 900 s is 15 minutes; the first tick comes one interval after Start.
@@ -71,7 +71,7 @@ namespace Veltetec.Model
             if (User.Instance.loggedIn)
             {
                 await User.Instance.RefreshToken();
-                await User.Instance.FetchL(true);
+                await User.Instance.FetchLatest(true);
             }
 
             timerTokenRefresh.Start();
