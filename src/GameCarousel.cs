@@ -31,7 +31,7 @@ public partial class GameCarousel : UserControl
 
     private int carouselIndex = 0;
 
-    private List<SelectableTile> watchers = new List<SelectableTile>();
+    private List<SelectableTile> tiles = new List<SelectableTile>();
 
     private List<RadioButton> switchButtons = new List<RadioButton>();
 
@@ -41,7 +41,7 @@ public partial class GameCarousel : UserControl
     /// </summary>
     private List<Tuple<string, string>> bannerAds = new List<Tuple<string, string>>();
 
-    private DispatcherTimer t = new DispatcherTimer();
+    private DispatcherTimer carouselTimer = new DispatcherTimer();
 
     public GameCarousel()
     {
@@ -62,19 +62,19 @@ public partial class GameCarousel : UserControl
         try
         {
             JObject res = await User.Instance.FetchBannerAds();
-            JToken strArr = res.SelectToken("banner_ads.ads");
-            if (strArr != null)
+            JToken ads = res.SelectToken("banner_ads.ads");
+            if (ads != null)
             {
                 // Leading copy of the last ad, shown at offset 0 while wrapping backwards.
-                bannerAds.Add(new Tuple<string, string>(strArr.Last.Value<string>("image"), strArr.Last.Value<string>("url")));
-                foreach (var s in strArr) {
+                bannerAds.Add(new Tuple<string, string>(ads.Last.Value<string>("image"), ads.Last.Value<string>("url")));
+                foreach (var s in ads) {
                     if (StringExtensions.StartsWithText(s.Value<string>("image"), "http") && StringExtensions.StartsWithText(s.Value<string>("url"), "http"))
                     {
                         bannerAds.Add(new Tuple<string, string>(s.Value<string>("image"), s.Value<string>("url")));
                     }
                 }
                 // Trailing copy of the first ad, shown at the end while wrapping forwards.
-                bannerAds.Add(new Tuple<string, string>(strArr.First.Value<string>("image"), strArr.First.Value<string>("url")));
+                bannerAds.Add(new Tuple<string, string>(ads.First.Value<string>("image"), ads.First.Value<string>("url")));
             }
         }
         catch { }
@@ -83,12 +83,12 @@ public partial class GameCarousel : UserControl
             UpdateBanners();
             if (BannerPanel.Children.Count > 0)
             {
-                t.Stop();
-                t.Interval = new TimeSpan(0, 0, 5);
+                carouselTimer.Stop();
+                carouselTimer.Interval = new TimeSpan(0, 0, 5);
                 // Removing before adding keeps one handler when this runs again on each login.
-                t.Tick -= Carousel_Tick;
-                t.Tick += Carousel_Tick;
-                t.Start();
+                carouselTimer.Tick -= Carousel_Tick;
+                carouselTimer.Tick += Carousel_Tick;
+                carouselTimer.Start();
             }
             else
             {
@@ -103,10 +103,10 @@ public partial class GameCarousel : UserControl
     private void UserInstance_LoginStateChanged(bool isLogin)
     {
         if (isLogin) {
-            t.Start();
+            carouselTimer.Start();
             UpdateBannerAds();
         }else{
-            t.Stop();
+            carouselTimer.Stop();
         }
     }
 
@@ -117,7 +117,7 @@ public partial class GameCarousel : UserControl
 
     private void UpdateBanners()
     {
-        UpdateDots();
+        UpdateImages();
         // Two entries are only the wrap copies, so no indicator dots are built and the step
         // methods return early.
         if (bannerAds.Count < 3)
@@ -127,7 +127,7 @@ public partial class GameCarousel : UserControl
         UpdateSwitches();
     }
 
-    private void UpdateDots()
+    private void UpdateImages()
     {
         BannerPanel.Children.Clear();
         foreach (var s in bannerAds)
@@ -159,25 +159,25 @@ public partial class GameCarousel : UserControl
 
     private void Carousel_Tick(object sender, EventArgs e)
     {
-        RightButton_Click();
+        ShowNext();
     }
 
     private void SwitchButton_Checked(object sender, System.Windows.RoutedEventArgs e)
     {
-        t.Stop();
+        carouselTimer.Stop();
         int newPos = switchButtons.IndexOf((RadioButton)sender);
         ScrollAnimation.SetTimeDuration(CardScroller, new TimeSpan(0, 0, 0, 0, 300));
         // Dot n sits at 646 * (n + 1) because offset 0 holds the leading copy; dot 2 scrolls to
         // 1938.
         ScrollAnimation.AnimateHorizontalOffset(CardScroller, 646 * (carouselIndex + 1), 646 * (newPos + 1), false);
         carouselIndex = newPos;
-        t.Start();
+        carouselTimer.Start();
     }
 
     public void RefreshGameCards()
     {
         GamePanel.Children.Clear();
-        watchers.Clear();
+        tiles.Clear();
         var recent = SettingsStore.GetInstance().GetConfiguration().recentGames;
         // At most five recent ids are shown. Ids with no matching game are skipped and do not free
         // a slot.
@@ -189,10 +189,10 @@ public partial class GameCarousel : UserControl
                 w.Selected += Tile_Selected;
                 w.RefreshCaption();
                 w.LoadThumbnail();
-                watchers.Add(w);
+                tiles.Add(w);
             }
         }
-        foreach (var w in watchers)
+        foreach (var w in tiles)
         {
             GamePanel.Children.Add(w);
         }
@@ -223,27 +223,27 @@ public partial class GameCarousel : UserControl
             switchButtons.Add(rb);
             rb.Checked += SwitchButton_Checked;
         }
-        (((RadioButton)IndicatorPanel.Children[0]) as RadioButton).IsChecked = true;
+        ((RadioButton)IndicatorPanel.Children[0]).IsChecked = true;
     }
 
     /// <summary>
     /// Stopping and restarting the timer gives a full 5 s before the next automatic step.
     /// </summary>
-    private void LeftButton_Click0(object sender, RoutedEventArgs e)
+    private void PreviousButton_Click(object sender, RoutedEventArgs e)
     {
-        t.Stop();
-        LeftButton_Click();
-        t.Start();
+        carouselTimer.Stop();
+        ShowPrevious();
+        carouselTimer.Start();
     }
 
-    private void RightButton_Click0(object sender, RoutedEventArgs e)
+    private void NextButton_Click(object sender, RoutedEventArgs e)
     {
-        t.Stop();
-        RightButton_Click();
-        t.Start();
+        carouselTimer.Stop();
+        ShowNext();
+        carouselTimer.Start();
     }
 
-    private void LeftButton_Click()
+    private void ShowPrevious()
     {
         if (IndicatorPanel.Children.Count == 0)
         {
@@ -254,30 +254,30 @@ public partial class GameCarousel : UserControl
         PreviousButton.IsEnabled = false;
         NextButton.IsEnabled = false;
         double origin = CardScroller.HorizontalOffset;
-        double to1 = origin - 646.0;
+        double to = origin - 646.0;
         carouselIndex--;
         // Before offset 0, jump to the real last ad, which looks the same as the leading copy, and
         // scroll one step back. With 5 entries that is 2584 to 1938.
-        if (to1 < 0.0)
+        if (to < 0.0)
         {
             origin = 646 * (bannerAds.Count - 2);
-            to1 = origin - 646.0;
+            to = origin - 646.0;
         }
         if (carouselIndex < 0)
         {
             // Wraps to the last dot, Count - 3.
             carouselIndex = bannerAds.Count - 3;
         }
-        (((RadioButton)IndicatorPanel.Children[carouselIndex]) as RadioButton).IsChecked = true;
+        ((RadioButton)IndicatorPanel.Children[carouselIndex]).IsChecked = true;
 
-        DoubleAnimation intro = new DoubleAnimation();
-        intro.From = origin;
-        intro.To = to1;
-        intro.Duration = new TimeSpan(0, 0, 0, 0, 300);
+        DoubleAnimation animation = new DoubleAnimation();
+        animation.From = origin;
+        animation.To = to;
+        animation.Duration = new TimeSpan(0, 0, 0, 0, 300);
         Storyboard storyboard = new Storyboard();
-        storyboard.Children.Add(intro);
-        Storyboard.SetTarget(intro, CardScroller);
-        Storyboard.SetTargetProperty(intro, new PropertyPath(ScrollAnimation.HorizontalOffsetProperty));
+        storyboard.Children.Add(animation);
+        Storyboard.SetTarget(animation, CardScroller);
+        Storyboard.SetTargetProperty(animation, new PropertyPath(ScrollAnimation.HorizontalOffsetProperty));
         storyboard.Completed += (d, e) => {
             NextButton.IsEnabled = true;
             PreviousButton.IsEnabled = true;
@@ -285,7 +285,7 @@ public partial class GameCarousel : UserControl
         storyboard.Begin();
     }
 
-    private void RightButton_Click()
+    private void ShowNext()
     {
         if (IndicatorPanel.Children.Count == 0)
         {
@@ -294,33 +294,33 @@ public partial class GameCarousel : UserControl
         PreviousButton.IsEnabled = false;
         NextButton.IsEnabled = false;
         double origin = CardScroller.HorizontalOffset;
-        double to1 = origin + 646.0;
+        double to = origin + 646.0;
         carouselIndex++;
         // Past the trailing copy, jump to the real first ad at 646, which looks the same, and
         // scroll to 1292.
-        if (to1 > CardScroller.ScrollableWidth)
+        if (to > CardScroller.ScrollableWidth)
         {
             origin = 646.0;
-            to1 = 1292.0;
+            to = 1292.0;
         }
         if (carouselIndex > IndicatorPanel.Children.Count - 1)
         {
             carouselIndex = 0;
         }
-        (((RadioButton)IndicatorPanel.Children[carouselIndex]) as RadioButton).IsChecked = true;
+        ((RadioButton)IndicatorPanel.Children[carouselIndex]).IsChecked = true;
 
         DoubleAnimation animation = new DoubleAnimation();
         animation.From = origin;
-        animation.To = to1;
+        animation.To = to;
         animation.Duration = new TimeSpan(0, 0, 0, 0, 300);
-        Storyboard storyboard1 = new Storyboard();
-        storyboard1.Children.Add(animation);
+        Storyboard storyboard = new Storyboard();
+        storyboard.Children.Add(animation);
         Storyboard.SetTarget(animation, CardScroller);
         Storyboard.SetTargetProperty(animation, new PropertyPath(ScrollAnimation.HorizontalOffsetProperty));
-        storyboard1.Completed += (d, e) => {
+        storyboard.Completed += (d, e) => {
             NextButton.IsEnabled = true;
             PreviousButton.IsEnabled = true;
         };
-        storyboard1.Begin();
+        storyboard.Begin();
     }
 }
