@@ -9,50 +9,50 @@ using System.Threading.Tasks;
 public class PingMonitor
 {
     private int mPingCounter = 0;
-    private int mPingSend = 0;
+    private int mPingFailed = 0;
 
     private Queue<long> history = new Queue<long>();
 
     public void Ping(string ip)
     {
-        Ping mainpingSender = null;
+        Ping pingSender = null;
         mPingCounter++;
         try
         {
-            mainpingSender = new Ping();
+            pingSender = new Ping();
 
-            PingReply mainpingReply = mainpingSender.Send(ip);
-            if (mainpingReply.Status == IPStatus.Success)
+            PingReply pingReply = pingSender.Send(ip);
+            if (pingReply.Status == IPStatus.Success)
             {
-                CheckPingResult(mainpingReply.RoundtripTime);
+                CheckPingResult(pingReply.RoundtripTime);
             }
             else
             {
-                mPingSend++;
+                mPingFailed++;
                 // Failures are stored as 999 ms, so they raise the average latency as well as the
                 // failure rate.
-                Time(999);
+                Record(999);
             }
         }
         catch (PingException) // DNS 解析失敗
         {
-            mPingSend++;
-            Time(999);                        
+            mPingFailed++;
+            Record(999);                        
         }
 
         finally
         {
-            if (mainpingSender != null)
-                mainpingSender.Dispose();
+            if (pingSender != null)
+                pingSender.Dispose();
         }
     }
 
     private void CheckPingResult(long aTime)
     {
-        Time(aTime);
+        Record(aTime);
     }
 
-    private void Time(long aTime)
+    private void Record(long aTime)
     {
         // Only the last five samples are kept; the oldest goes first.
         if (history.Count >= 5)
@@ -63,7 +63,7 @@ public class PingMonitor
     public void Reset()
     {
         history.Clear();
-        mPingSend = 0;
+        mPingFailed = 0;
         mPingCounter = 0;
     }
 
@@ -71,17 +71,15 @@ public class PingMonitor
     {
         // Percentage: 2 failures in 8 pings gives 25. Math.Max avoids dividing by zero before any
         // ping.
-        return (float)mPingSend / (Math.Max(mPingCounter, 1)) * 100;
+        return (float)mPingFailed / (Math.Max(mPingCounter, 1)) * 100;
     }
 
     public long GetAverageLatency()
     {
-        long empty = 0;
         long time = 0;
         foreach (long t in history)
         {
-            empty = t;
-            time += empty;
+            time += t;
         }
         // Integer division truncates: 10, 20 and 25 give 18; an empty history gives 0.
         return time / Math.Max(history.Count, 1);
@@ -89,15 +87,14 @@ public class PingMonitor
 
     public static async Task PingAllAsync(List<PingResult> aList, string json)
     {
-        JObject json_obj = new JObject();
-        JToken json_stages = (JToken)json;
+        JObject parameters = new JObject();
 
-        json_obj.Add("stages", json_stages);
+        parameters.Add("stages", json);
         var url = "api/pingmulti?production";
         JObject result;
         try
         {
-            result = await ServerClient.GetInstance().GetJsonAsync(url, json_obj, 15);
+            result = await ServerClient.GetInstance().GetJsonAsync(url, parameters, 15);
         }
         catch
         {
@@ -120,7 +117,7 @@ public class PingMonitor
             innerStage.Region = pingDict[innerStage.Host];
 
             var innerPing = new Ping();
-            innerPing.PingCompleted += new PingCompletedEventHandler((object sender, PingCompletedEventArgs e) =>
+            innerPing.PingCompleted += (sender, e) =>
             {
                 PingReply innerPingReply = e.Reply;
                 // A ping that ends without a reply, as on an error, counts as a timeout.
@@ -135,11 +132,11 @@ public class PingMonitor
                     innerStage.PingText = "Timeout";
                 }
                 innerPing.Dispose();
-            });
+            };
             // Pings the address the backend returned for this host.
             pingTasks.Add(innerPing.SendTaskAsync(innerStage.Region));
         }
 
-        PingReply[] replies = await TaskEx.WhenAll(pingTasks);
+        await TaskEx.WhenAll(pingTasks);
     }
 }

@@ -32,7 +32,7 @@ public class PingMonitorTests
     {
         // Samples go in as Ping records them; a failure under Mono cannot be had on loopback.
         var monitor = new PingMonitor();
-        var record = typeof(PingMonitor).GetMethod("Time", BindingFlags.NonPublic | BindingFlags.Instance);
+        var record = typeof(PingMonitor).GetMethod("Record", BindingFlags.NonPublic | BindingFlags.Instance);
         foreach (var sample in new long[] { 10, 20, 25 })
             record.Invoke(monitor, new object[] { sample });
         Assert.Equal(18, monitor.GetAverageLatency());
