@@ -17,13 +17,13 @@ public class ServerClient
     /// Held for the whole of InitializeAsync, so only one resolution runs at a time. Callers that
     /// wait here then reuse its result.
     /// </summary>
-    private AsyncSemaphore cancellation = new AsyncSemaphore(1);
+    private AsyncSemaphore initializeLock = new AsyncSemaphore(1);
 
     /// <summary>
     /// True once a server has been chosen. Later calls then return ServerRootUrl without probing,
     /// unless forced.
     /// </summary>
-    private bool resolving;
+    private bool resolved;
     public static string ServerRootUrl { get; private set; }
     public static string DefaultServerRoot { get; set; }
 
@@ -90,13 +90,13 @@ public class ServerClient
     /// </summary>
     public async Task<string> InitializeAsync(bool force = false)
     {
-        await cancellation.WaitAsync();
+        await initializeLock.WaitAsync();
         try
         {
             // A forced call clears the flag first, so if no server is found, every later call
             // probes again.
-            if (resolving && !force) return ServerRootUrl;
-            resolving = false;
+            if (resolved && !force) return ServerRootUrl;
+            resolved = false;
             string serverUrl = null;
             // A failure of the saved host is swallowed, and the fallback hosts are tried next.
             if (!String.IsNullOrEmpty(Veltetec.Properties.Settings.Default.ServerRoot))
@@ -106,7 +106,7 @@ public class ServerClient
                     serverUrl = await testServer(Veltetec.Properties.Settings.Default.ServerRoot);
                     if (!String.IsNullOrEmpty(serverUrl))
                     {
-                        hasUserServer(serverUrl);
+                        useServer(serverUrl);
                         return ServerRootUrl;
                     }
                 }
@@ -124,18 +124,18 @@ public class ServerClient
             // fail, the await above already throws.
             if (String.IsNullOrEmpty(serverUrl))
                 throw new Exception("No server available");
-            hasUserServer(serverUrl);
+            useServer(serverUrl);
             return ServerRootUrl;
         }
         finally
         {
-            cancellation.Release();
+            initializeLock.Release();
         }
     }
 
-    private void hasUserServer(string url)
+    private void useServer(string url)
     {
-        resolving = true;
+        resolved = true;
         ServerRootUrl = "https://" + url + "/api";
         Veltetec.Properties.Settings.Default.ServerRoot = url;
         Veltetec.Properties.Settings.Default.Save();
@@ -175,7 +175,7 @@ public class ServerClient
     /// Modifies and returns the same object, so caller values for "platform", "version" and
     /// "source" are overwritten.
     /// </summary>
-    private JObject addJSONHearders(JObject parameters)
+    private JObject addJSONHeaders(JObject parameters)
     {
         if (parameters == null) parameters = new JObject();
         parameters["platform"] = "windows";
@@ -207,7 +207,7 @@ public class ServerClient
     public async Task<JObject> PostJsonAsync(string path, JObject parameters = null, bool ignoreErrors = false)
     {
         if (parameters == null) parameters = new JObject();
-        parameters = addJSONHearders(parameters);
+        parameters = addJSONHeaders(parameters);
         var Handler = new HttpClientHandler();
         Handler.Proxy = new WebProxy();
         var client = new HttpClient(Handler);
@@ -250,13 +250,12 @@ public class ServerClient
         var items = new List<string>();
         // Keys and values are URL-encoded, so spaces, '&', '=' and '#' reach the server as they
         // are. The client fields are always added, so the query string is never empty.
-        addJSONHearders(parameters);
+        addJSONHeaders(parameters);
         foreach (var item in parameters)
         {
             items.Add(Uri.EscapeDataString(item.Key) + "=" + (item.Value != null ? Uri.EscapeDataString(item.Value.ToString()) : null));
         }
-        var response = await GetJsonAsync(String.Format("{0}?{1}", getRequest, String.Join("&", items)), timeout);
-        return response;
+        return await GetJsonAsync(String.Format("{0}?{1}", getRequest, String.Join("&", items)), timeout);
     }
 
     public async Task<JObject> GetJsonAsync(string path, int timeout = 15)
@@ -288,7 +287,7 @@ public class ServerClient
     public async Task<JObject> PutJsonAsync(string path, JObject parameters = null)
     {
         if (parameters == null) parameters = new JObject();
-        parameters = addJSONHearders(parameters);
+        parameters = addJSONHeaders(parameters);
         var Handler = new HttpClientHandler();
         Handler.Proxy = new WebProxy();
         var client = new HttpClient(Handler);
