@@ -20,7 +20,7 @@ public class ServiceHost
     private const uint CONFIG_MMAP_LEN_LLD = 131072; // 128KB
     private const string ENCRYPTION_KEY = "ENCRYPTION_KEY_PLACEHOLDER";
     private const string ENCRYPTION_IV = "IV_PLACEHOLDER__";
-    private static readonly string mmapBaseDir = AppDomain.CurrentDomain.BaseDirectory;
+    private static readonly string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
     private static IntPtr cfgHandle = IntPtr.Zero, cfgHandleLLD = IntPtr.Zero;
     private static Process svc = null;
 
@@ -71,7 +71,7 @@ public class ServiceHost
         public int fake_ping;
 
         [JsonProperty("lld")]
-        public int LinkLayerDiscovery;
+        public int Lld;
 
         public string server_adapter;
         public string[] candidate_servers;
@@ -85,7 +85,7 @@ public class ServiceHost
 
     private static Task<int> ExecCmd(string exe, string arguments)
     {
-        var source = Task.Factory.StartNew(() =>
+        return Task.Factory.StartNew(() =>
         {
             var start = new ProcessStartInfo(exe)
             {
@@ -100,7 +100,6 @@ public class ServiceHost
             process.WaitForExit();
             return process.ExitCode;
         });
-        return source;
     }
 
     private static async Task StartProxy(ServiceConfig config)
@@ -109,7 +108,7 @@ public class ServiceHost
         exited = new TaskCompletionSource<bool>();
         cfgHandleLLD = ConfigMmapCreate(Module.fj<string>(2359842102u), CONFIG_MMAP_LEN_LLD, json, true);
 
-        var filename = Path.Combine(mmapBaseDir, SERVICE_EXE);
+        var filename = Path.Combine(baseDirectory, SERVICE_EXE);
         var startInfo = new ProcessStartInfo(filename)
         {
             CreateNoWindow = true,
@@ -307,7 +306,7 @@ public class ServiceHost
                 hosts = profile.Hosts,
                 hostsproxy = profile.HostsProxy,
                 fake_ping = profile.FakePing ?? 0,
-                LinkLayerDiscovery = profile.Lld ?? 0,
+                Lld = profile.Lld ?? 0,
                 server_adapter = profile.ServerAdapter,
                 candidate_servers = profile.CandidateServers,
             };
