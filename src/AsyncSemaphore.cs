@@ -7,37 +7,37 @@ public class AsyncSemaphore
 	/// <summary>
 	/// One completed task shared by every call that finds a free slot at once.
 	/// </summary>
-	private static readonly Task connectTask = TaskEx.FromResult(true);
+	private static readonly Task completedTask = TaskEx.FromResult(true);
 
-	private readonly Queue<TaskCompletionSource<bool>> connections =
+	private readonly Queue<TaskCompletionSource<bool>> waiters =
 		new Queue<TaskCompletionSource<bool>>();
 
-	private int connectionCounter;
+	private int currentCount;
 
-	public AsyncSemaphore(int numConnections)
+	public AsyncSemaphore(int initialCount)
 	{
-		if (numConnections < 0)
+		if (initialCount < 0)
 		{
-			throw new ArgumentOutOfRangeException("numConnections");
+			throw new ArgumentOutOfRangeException("initialCount");
 		}
-		connectionCounter = numConnections;
+		currentCount = initialCount;
 	}
 
 	public Task WaitAsync()
 	{
 		Task task;
-		lock (connections)
+		lock (waiters)
 		{
-			if (connectionCounter > 0)
+			if (currentCount > 0)
 			{
-				--connectionCounter;
-				task = connectTask;
+				--currentCount;
+				task = completedTask;
 			}
 			else
 			{
-				var connection = new TaskCompletionSource<bool>();
-				connections.Enqueue(connection);
-				task = connection.Task;
+				var waiter = new TaskCompletionSource<bool>();
+				waiters.Enqueue(waiter);
+				task = waiter.Task;
 			}
 		}
 
@@ -51,15 +51,15 @@ public class AsyncSemaphore
 	public void Release()
 	{
 		TaskCompletionSource<bool> task = null;
-		lock (connections)
+		lock (waiters)
 		{
-			if (connections.Count > 0)
+			if (waiters.Count > 0)
 			{
-				task = connections.Dequeue();
+				task = waiters.Dequeue();
 			}
 			else
 			{
-				++connectionCounter;
+				++currentCount;
 			}
 		}
 		if (task != null)
