@@ -78,26 +78,26 @@ public static class WatermarkService
         }
         else if (d is ItemsControl && !(d is ComboBox))
         {
-            var itemsControl_control = (ItemsControl) d;
+            var itemsControl = (ItemsControl) d;
 
             // for Items property  
-            itemsControl_control.ItemContainerGenerator.ItemsChanged -= ItemsChanged;
-            itemsControl_control.ItemContainerGenerator.ItemsChanged += ItemsChanged;
-            itemsControls[itemsControl_control.ItemContainerGenerator] = itemsControl_control;
+            itemsControl.ItemContainerGenerator.ItemsChanged -= ItemsChanged;
+            itemsControl.ItemContainerGenerator.ItemsChanged += ItemsChanged;
+            itemsControls[itemsControl.ItemContainerGenerator] = itemsControl;
 
             // for ItemsSource property  
-            var prop = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, itemsControl_control.GetType());
+            var prop = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, itemsControl.GetType());
             // ItemsControl raises no event for ItemsSource, so a value-changed hook on the
             // property descriptor watches it.
-            prop.RemoveValueChanged(itemsControl_control, ItemsSourceChanged);
-            prop.AddValueChanged(itemsControl_control, ItemsSourceChanged);
+            prop.RemoveValueChanged(itemsControl, ItemsSourceChanged);
+            prop.AddValueChanged(itemsControl, ItemsSourceChanged);
         }
     }
 
     private static void ShowWatermark(object d, RoutedEventArgs e)
     {
         var control = (Control) d;
-        if (VisilibityOfWatermark(control))
+        if (IsWatermarkAppropriate(control))
         {
             AddWatermark(control);
         }
@@ -113,7 +113,7 @@ public static class WatermarkService
     private static void ShowWatermarkIfAppropriate(object d, RoutedEventArgs e)
     {
         var control = (Control) d;
-        if (VisilibityOfWatermark(control))
+        if (IsWatermarkAppropriate(control))
         {
             AddWatermark(control);
         }
@@ -125,7 +125,7 @@ public static class WatermarkService
 
         if (c.ItemsSource != null)
         {
-            if (VisilibityOfWatermark(c))
+            if (IsWatermarkAppropriate(c))
             {
                 AddWatermark(c);
             }
@@ -146,7 +146,7 @@ public static class WatermarkService
         ItemsControl c;
         if (itemsControls.TryGetValue(d, out c))
         {
-            if (VisilibityOfWatermark(c))
+            if (IsWatermarkAppropriate(c))
             {
                 AddWatermark(c);
             }
@@ -183,7 +183,7 @@ public static class WatermarkService
     /// <summary>
     ///     TRUE Is appropriate.. false if not..
     /// </summary>
-    private static bool VisilibityOfWatermark(Control control)
+    private static bool IsWatermarkAppropriate(Control control)
     {
         // ComboBox must be tested before ItemsControl, which it derives from, since its emptiness
         // comes from Text.
