@@ -3,7 +3,7 @@
 /// </summary>
 internal class DefaultValues
 {
-	public const int TimeoutMs = 900;
+	public const int NotificationIntervalSeconds = 900;
 	public const int TokenRefreshSeconds = 86550;
 	public const string DefaultSuffix = "";
 }

@@ -5,13 +5,13 @@ namespace Veltetec.Model
 {
     public class NotificationRunner
     {
-        public static NotificationRunner _one;
+        public static NotificationRunner _instance;
 
         public static NotificationRunner GetInstance()
         {
-            if (_one == null)
-                _one = new NotificationRunner();
-            return _one;
+            if (_instance == null)
+                _instance = new NotificationRunner();
+            return _instance;
         }
 
         DispatcherTimer _timer;
@@ -32,7 +32,7 @@ namespace Veltetec.Model
                         }
                     };
                     // 900 s is 15 minutes; the first tick comes one interval after Start.
-                    _timer.Interval = TimeSpan.FromSeconds(900);
+                    _timer.Interval = TimeSpan.FromSeconds(DefaultValues.NotificationIntervalSeconds);
                 }
                 return _timer;
             }
@@ -60,7 +60,7 @@ namespace Veltetec.Model
             }
         }
 
-        SettingsStore controller = SettingsStore.GetInstance();
+        SettingsStore settings = SettingsStore.GetInstance();
 
         /// <summary>
         /// Timers start only after the initial refresh and fetch finish; if either throws, neither
