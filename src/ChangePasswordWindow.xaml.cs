@@ -17,10 +17,10 @@ public partial class ChangePasswordWindow : Window
         this.Owner = AppHost.Current;
 
         var latest = Veltetec.Model.User.Instance.LatestNotification;
-        // A missing or null token leaves the error panel visible, because the null result falls
+        // A missing or null token leaves the password panel visible, because the null result falls
         // back to false.
         if (latest.SelectToken(Module.fi<string>(780062758u))?.ToObject<bool>() ?? false)
-            this.ErrorPanel.Visibility = Visibility.Collapsed;
+            this.PasswordPanel.Visibility = Visibility.Collapsed;
     }
 
     private async void OnSubmitClick(object sender, RoutedEventArgs e)
