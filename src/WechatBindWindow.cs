@@ -42,9 +42,9 @@ public class WechatBindWindow : System.Windows.Window, System.Windows.Markup.ICo
     
     private async void nextNode_Click(object sender, System.Windows.RoutedEventArgs e)
     {
-        string address = CodeTextBox.Text;
+        string code = CodeTextBox.Text;
         JObject parameters = new JObject();
-        parameters[Module.fl<string>(1671372838u)] = address;
+        parameters[Module.fl<string>(1671372838u)] = code;
         try
         {
             BindButton.IsEnabled = false;
