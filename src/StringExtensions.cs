@@ -183,20 +183,20 @@ internal static class StringExtensions
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder(source.Length);
 
-        int idx_need_skip = 0, oldValueLen = oldValue.Length;
+        int copyFrom = 0, oldValueLen = oldValue.Length;
         int idx = source.IndexOf(oldValue, comparisonType);
 
         // Matches are non-overlapping, left to right: replacing "aa" with "b" in "aaa" gives "ba".
         while (idx != -1)
         {
-            sb.Append(source.Substring(idx_need_skip, idx - idx_need_skip));
+            sb.Append(source.Substring(copyFrom, idx - copyFrom));
             sb.Append(newValue);
             idx += oldValueLen;
-            idx_need_skip = idx;
+            copyFrom = idx;
             idx = source.IndexOf(oldValue, idx, comparisonType);
         }
 
-        return sb.Append(source.Substring(idx_need_skip)).ToString();
+        return sb.Append(source.Substring(copyFrom)).ToString();
     }
 
     [Pure]
